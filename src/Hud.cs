@@ -70,6 +70,9 @@ public class Hud : MonoBehaviour {
     private void ShowPlayScreen() {
         mainScreen.level.gameObject.SetActive(true);
         mainScreen.level.text = $"{L10n.T("Level")} {Game.level}";
+        if (!Data.rated && rateLevels.Contains(Game.level)) {
+            rateAndroid.SetActive(true);
+        }
 
         setsScreen.Outro();
         if (game.weapon.bonus) {
@@ -96,9 +99,9 @@ public class Hud : MonoBehaviour {
     }
 
     public void ShowWinScreen() {
-        // The previous screen is inferred: the play screen while still in Progress, otherwise the
-        // cut screen.
-        if (game.player.stage == PlayerStage.Progress) {
+        // The previous screen is inferred: the play screen while still grinding (a broken blade),
+        // otherwise the cut screen.
+        if (game.player.stage == PlayerStage.Grind) {
             playScreen.Outro();
         } else {
             cutScreen.Outro();

@@ -138,11 +138,11 @@ public class WinScreen : MonoBehaviour
 		Analytics.Failed(this.score);
 		if (Game.active.weapon.broken)
 		{
-			Analytics.Event("Win:Break", (float)this.score, default(string), default(long), default(string));
+			Analytics.Event("Win:Break", (float)this.score);
 		}
 		else
 		{
-			Analytics.Event("Win:LowScore", (float)this.score, default(string), default(long), default(string));
+			Analytics.Event("Win:LowScore", (float)this.score);
 		}
 		Effect.active.Fail();
 		this.portrait.sprite = Game.active.client.sad;
@@ -242,11 +242,11 @@ public class WinScreen : MonoBehaviour
 		// Uses the same 0.5 threshold as the reward to label the retry.
 		if (this.progress.value > 0.5f)
 		{
-			Analytics.Event("Win:WinRetry", (float)this.score, default(string), default(long), default(string));
+			Analytics.Event("Win:WinRetry", (float)this.score);
 		}
 		else
 		{
-			Analytics.Event("Win:LoseRetry", (float)this.score, default(string), default(long), default(string));
+			Analytics.Event("Win:LoseRetry", (float)this.score);
 		}
 		this.buttons.SetActive(false);
 		this.rewardPanel.SetActive(false);

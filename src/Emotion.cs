@@ -1,0 +1,9 @@
+/// <summary>
+/// The client's face on the client panel.
+/// </summary>
+public enum Emotion
+{
+    Normal,
+    Happy,
+    Sad
+}

@@ -1,0 +1,310 @@
+// Stand-in for Unity's engine (UnityEngine): Mesh, MeshFilter, renderers, Material, Sprite, TextAsset, Gizmos.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Mesh : Object
+    {
+        private Vector3[] _vertices = new Vector3[0];
+        private Vector3[] _normals = new Vector3[0];
+        private Vector2[] _uv = new Vector2[0];
+        private int[] _triangles = new int[0];
+        private Bounds _bounds;
+
+        public Mesh()
+        {
+            name = "";
+        }
+
+        /// <summary>Arrays are copied in and out, as Unity does.</summary>
+        public Vector3[] vertices
+        {
+            get => (Vector3[])_vertices.Clone();
+            set
+            {
+                _vertices = (Vector3[])(value ?? new Vector3[0]).Clone();
+                RecalculateBounds();
+            }
+        }
+
+        public Vector3[] normals { get => (Vector3[])_normals.Clone(); set => _normals = (Vector3[])(value ?? new Vector3[0]).Clone(); }
+        public Vector2[] uv { get => (Vector2[])_uv.Clone(); set => _uv = (Vector2[])(value ?? new Vector2[0]).Clone(); }
+        public int[] triangles { get => (int[])_triangles.Clone(); set => _triangles = (int[])(value ?? new int[0]).Clone(); }
+        public int vertexCount => _vertices.Length;
+        public Bounds bounds { get => _bounds; set => _bounds = value; }
+
+        public void RecalculateBounds()
+        {
+            if (_vertices.Length == 0)
+            {
+                _bounds = new Bounds(Vector3.zero, Vector3.zero);
+                return;
+            }
+            Vector3 min = _vertices[0], max = _vertices[0];
+            foreach (var v in _vertices)
+            {
+                min = Geo.Min(min, v);
+                max = Geo.Max(max, v);
+            }
+            _bounds = Geo.MinMax(min, max);
+        }
+
+        /// <summary>Area-weighted vertex normals from the triangles.</summary>
+        public void RecalculateNormals()
+        {
+            var n = new Vector3[_vertices.Length];
+            for (int i = 0; i + 2 < _triangles.Length; i += 3)
+            {
+                int a = _triangles[i], b = _triangles[i + 1], c = _triangles[i + 2];
+                var face = Vector3.Cross(_vertices[b] - _vertices[a], _vertices[c] - _vertices[a]);
+                n[a] += face;
+                n[b] += face;
+                n[c] += face;
+            }
+            for (int i = 0; i < n.Length; i++)
+            {
+                n[i] = n[i].normalized;
+            }
+            _normals = n;
+        }
+
+        protected internal override Object CloneObject()
+        {
+            var m = (Mesh)base.CloneObject();
+            m._vertices = (Vector3[])_vertices.Clone();
+            m._normals = (Vector3[])_normals.Clone();
+            m._uv = (Vector2[])_uv.Clone();
+            m._triangles = (int[])_triangles.Clone();
+            return m;
+        }
+    }
+
+    public class MeshFilter : Component
+    {
+        private Mesh _mesh;
+        [NonSerialized] private bool _owned;
+
+        public Mesh sharedMesh
+        {
+            get => _mesh;
+            set
+            {
+                _mesh = value;
+                _owned = false;
+            }
+        }
+
+        /// <summary>The first read copies a shared mesh into this filter's own instance; setting it sets both.</summary>
+        public Mesh mesh
+        {
+            get
+            {
+                if (!_owned && _mesh != null)
+                {
+                    var copy = Instantiate(_mesh);
+                    copy.name = _mesh.name + " Instance";
+                    _mesh = copy;
+                }
+                _owned = true;
+                return _mesh;
+            }
+            set
+            {
+                _mesh = value;
+                _owned = true;
+            }
+        }
+    }
+
+    public class Renderer : Component
+    {
+        private bool _enabled = true;
+        private Material[] _materials = new Material[0];
+        [NonSerialized] private bool _ownsFirst, _ownsAll;
+
+        public bool enabled { get => _enabled; set => _enabled = value; }
+
+        /// <summary>World bounds of the MeshFilter's mesh on this object (a point at the position without one).</summary>
+        public Bounds bounds
+        {
+            get
+            {
+                var filter = GetComponent<MeshFilter>();
+                var m = filter != null ? filter.sharedMesh : null;
+                return m != null ? Geo.ToWorld(transform, m.bounds) : new Bounds(transform.position, Vector3.zero);
+            }
+        }
+
+        public Material sharedMaterial
+        {
+            get => _materials.Length > 0 ? _materials[0] : null;
+            set
+            {
+                if (_materials.Length == 0)
+                {
+                    _materials = new Material[1];
+                }
+                _materials[0] = value;
+                _ownsFirst = _ownsAll = false;
+            }
+        }
+
+        public Material[] sharedMaterials
+        {
+            get => (Material[])_materials.Clone();
+            set
+            {
+                _materials = (Material[])(value ?? new Material[0]).Clone();
+                _ownsFirst = _ownsAll = false;
+            }
+        }
+
+        /// <summary>The first read replaces the shared material with this renderer's own copy.</summary>
+        public Material material
+        {
+            get
+            {
+                if (!_ownsFirst && _materials.Length > 0 && _materials[0] != null)
+                {
+                    _materials[0] = Copy(_materials[0]);
+                }
+                _ownsFirst = true;
+                return sharedMaterial;
+            }
+            set => sharedMaterial = value;
+        }
+
+        public Material[] materials
+        {
+            get
+            {
+                if (!_ownsAll)
+                {
+                    for (int i = _ownsFirst ? 1 : 0; i < _materials.Length; i++)
+                    {
+                        _materials[i] = _materials[i] != null ? Copy(_materials[i]) : null;
+                    }
+                }
+                _ownsFirst = _ownsAll = true;
+                return sharedMaterials;
+            }
+            set => sharedMaterials = value;
+        }
+
+        private static Material Copy(Material m)
+        {
+            var copy = Instantiate(m);
+            copy.name = m.name + " (Instance)";
+            return copy;
+        }
+    }
+
+    public class MeshRenderer : Renderer
+    {
+    }
+
+    public class SpriteRenderer : Renderer
+    {
+        public Sprite sprite;
+    }
+
+    public class LineRenderer : Renderer
+    {
+        private Vector3[] _positions = new Vector3[2];
+
+        public int positionCount
+        {
+            get => _positions.Length;
+            set => Array.Resize(ref _positions, Math.Max(0, value));
+        }
+
+        public void SetPosition(int index, Vector3 position) => _positions[index] = position;
+        public Vector3 GetPosition(int index) => _positions[index];
+    }
+
+    public class TrailRenderer : Renderer
+    {
+        public float time = 5f;
+    }
+
+    /// <summary>Colours and floats by shader property name; color is "_Color".</summary>
+    public class Material : Object
+    {
+        private Dictionary<string, Color> _colors = new Dictionary<string, Color>();
+        private Dictionary<string, float> _floats = new Dictionary<string, float>();
+
+        public Material()
+        {
+            name = "Material";
+            color = new Color(1f, 1f, 1f, 1f);
+        }
+
+        public Material(Material source)
+        {
+            name = source.name;
+            _colors = new Dictionary<string, Color>(source._colors);
+            _floats = new Dictionary<string, float>(source._floats);
+        }
+
+        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
+
+        public bool HasProperty(string name) => _colors.ContainsKey(name) || _floats.ContainsKey(name);
+        public Color GetColor(string name) => _colors.TryGetValue(name, out var c) ? c : default;
+        public void SetColor(string name, Color value) => _colors[name] = value;
+        public float GetFloat(string name) => _floats.TryGetValue(name, out var f) ? f : 0f;
+        public void SetFloat(string name, float value) => _floats[name] = value;
+
+        protected internal override Object CloneObject()
+        {
+            var m = (Material)base.CloneObject();
+            m._colors = new Dictionary<string, Color>(_colors);
+            m._floats = new Dictionary<string, float>(_floats);
+            return m;
+        }
+    }
+
+    public class Sprite : Object
+    {
+    }
+
+    public class TextAsset : Object
+    {
+        public TextAsset() : this("")
+        {
+        }
+
+        public TextAsset(string text) => this.text = text;
+
+        public string text { get; private set; }
+    }
+
+    /// <summary>Editor drawing: does nothing.</summary>
+    public static class Gizmos
+    {
+        public static void DrawSphere(Vector3 center, float radius)
+        {
+        }
+    }
+
+    /// <summary>Box helpers shared by renderers and colliders.</summary>
+    internal static class Geo
+    {
+        internal static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
+        internal static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
+        internal static Bounds MinMax(Vector3 min, Vector3 max) => new Bounds((min + max) * 0.5f, max - min);
+
+        /// <summary>World box around the 8 transformed corners of a local box.</summary>
+        internal static Bounds ToWorld(Transform t, Bounds local)
+        {
+            Vector3 lo = local.min, hi = local.max, min = default, max = default;
+            for (int i = 0; i < 8; i++)
+            {
+                var p = t.TransformPoint(new Vector3((i & 1) == 0 ? lo.x : hi.x, (i & 2) == 0 ? lo.y : hi.y, (i & 4) == 0 ? lo.z : hi.z));
+                min = i == 0 ? p : Min(min, p);
+                max = i == 0 ? p : Max(max, p);
+            }
+            return MinMax(min, max);
+        }
+    }
+}
