@@ -46,7 +46,7 @@ public class MainScreen : MonoBehaviour {
         var items = Game.active.items;
         // Shows when another item can be unlocked, or any partly unlocked item can be upgraded
         // with the current coins.
-        if (hud.itemsScreen.unlocked < items.Length && Data.coins >= hud.itemsScreen.unlockStartCost) notification.gameObject.SetActive(true);
+        if (hud.itemsScreen.unlocked < Mathf.Min(hud.itemsScreen.perPage, items.Length) && Data.coins >= hud.itemsScreen.unlockStartCost) notification.gameObject.SetActive(true);
         else if (items.Where(item => item.unlocked != item.count && item.unlocked > 0).Any(i => Data.coins >= i.upgradeCost)) notification.gameObject.SetActive(true);
         else notification.gameObject.SetActive(false);
     }

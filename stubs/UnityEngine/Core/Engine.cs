@@ -122,8 +122,11 @@ namespace UnityEngine
         /// then Awake/OnEnable in creation order.</summary>
         public static void LoadScene(Action build, string name = "Main")
         {
-            foreach (var go in roots)
-                DestroyNow(go);
+            // As a scene unloads, every object is disabled before any is destroyed.
+            var old = new List<GameObject>(roots);
+            foreach (var go in old.FindAll(go => go.activeInHierarchy))
+                DeactivateTree(go, true);
+            old.ForEach(DestroyNow);
             invokes.Clear();
             coroutines.Clear();
             doomed.Clear();
