@@ -84,6 +84,7 @@ public class GiftScreen : MonoBehaviour {
     /// </summary>
     private void CountdownTimer() {
         timer.gameObject.SetActive(true);
+        timerFill.fillAmount = 1;
         TweenerCore<float, float, FloatOptions> tween = timerFill.DOFillAmount(0, 5).SetEase(Ease.Linear);
         tween.OnUpdate(() => {
             if (Time.frameCount % 4 == 0) {

@@ -149,6 +149,7 @@ public class Hud : MonoBehaviour {
     }
 
     public void Retry() {
+        game.player.MoveGrinders();
         game.Load();
         ResetHud();
     }

@@ -103,9 +103,9 @@ public class ItemsScreen : MonoBehaviour
             var level = toggle.transform.Find("Level").GetComponent<TextMeshProUGUI>();
             if (index == 2)
             {
-                // With perPage 9 and 2 sets per collection, slot index 19 gives 10 * (20 % 9) =
-                // "Level 20". The last slot of a tab wraps to 0.
-                level.text = L10n.T("Level") + " " + (5 * collectionSets) * ((i + 1) % perPage);
+                // With perPage 9 and 2 sets per collection, slot index 19, the tab's second, gives
+                // 10 * 2 = "Level 20", the level at which its item is won.
+                level.text = L10n.T("Level") + " " + (5 * collectionSets) * (i - start + 1);
             }
             else
                 level.gameObject.SetActive(false);

@@ -46,6 +46,14 @@ public class ScreenTests : GameTest
         Assert.Equal(1, Game.items[14].unlocked);
         Assert.Equal(1, Data.giftOpened);
         Assert.Equal(PlayerStage.Set, Game.player.stage);
+
+        // The next gift of the session counts down from a full bar again.
+        Data.gift = Game.hud.mainScreen.giftMax - 1;
+        Run("click Play");
+        WinLevel();
+        Run("click Next");
+        for (int i = 0; i < 60 && Game.player.stage != PlayerStage.Gift; i++) Run("wait 0.1");
+        Assert.True(Host.Find("TimerFill").GetComponent<Image>().fillAmount > 0.9f);
     }
 
     [Theory]
@@ -193,6 +201,8 @@ public class ScreenTests : GameTest
         Run("wait 0.5", "click Items");
         Assert.Contains("toggle " + tab + ": on", Host.Screen());
         Assert.Equal(new[] { page }, new[] { "CommonPage", "MysteryPage", "LevelPage" }.Where(Shown));
+        // The Level tab's last slot is won at the ninth collection: 9 x 5 levels x 4 sets.
+        if (page == "LevelPage") Assert.Contains("text Level: Level 180", Host.Screen());
         Run("click CloseItems");
     }
 
@@ -347,7 +357,9 @@ public class ScreenTests : GameTest
     [Fact]
     public void KeysSkipCompleteRetryAndQuit()
     {
-        Run("wait 0.5", "key S", "wait 0.5");
+        Run("wait 2", "press 540 700", "drag 540 780 0.3", "key R", "release", "wait 0.5");
+        Assert.Contains("world Player: Grinder0" + Environment.NewLine, Host.Screen());
+        Run("key S", "wait 0.5");
         Assert.Equal(2, Game.level);
         Run("key C", "wait 0.5");
         Assert.Equal(PlayerStage.Upgrade, Game.player.stage);
