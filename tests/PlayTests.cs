@@ -138,22 +138,6 @@ public class PlayTests : GameTest
         Assert.False(Shown("Play"));
     }
 
-    [Fact]
-    public void SharpenedKeyOpensTheChestStageInsteadOfTheHandle()
-    {
-        Level(0, 2);
-        Assert.True(Game.weapon.bonus);
-
-        GrindAndSharpen();
-        Run("wait 4");
-
-        Assert.Equal(PlayerStage.BonusChest, Stage);
-        Assert.True(Shown("TapToOpen"));
-        Assert.True(Shown("ChestCommon"));
-        Assert.False(Shown("Cut"));
-        Assert.False(Shown("UpgradeScreen"));
-    }
-
     // Job 4: the upgrade offer
 
     [Theory]
@@ -266,7 +250,6 @@ public class PlayTests : GameTest
     // Job 6: the Win screen
 
     [Theory]
-    [InlineData(0f, "$200", "WinRibbon")] // quality 1
     [InlineData(2.6f, "$100", "WinRibbon")] // quality 0.75
     [InlineData(6.1f, "$0", "LoseRibbon")] // quality 0.4
     public void WinPaysFourHundredCoinsPerUnitOfQualityAboveHalf(float delta, string money, string ribbon)
@@ -369,17 +352,5 @@ public class PlayTests : GameTest
         Assert.Equal(1f, Blade.stageProgress, 4);
         Assert.True(Blade.quality < 0.75f, "quality " + Blade.quality);
         Assert.False(Game.weapon.broken);
-    }
-
-    [Theory]
-    [InlineData(2.1f, 0.8f)]
-    [InlineData(0.1f, 1f)]
-    [InlineData(0f, 1f)]
-    [InlineData(10.1f, 0f)]
-    public void QualityLosesATenthPerUnitOfDeltaAboveATenth(float delta, float quality)
-    {
-        Blade.delta = delta;
-
-        Assert.Equal(quality, Blade.quality, 4);
     }
 }

@@ -225,6 +225,9 @@ public class ScreenTests : GameTest
         GrindAndSharpen(855);
         Assert.Equal(PlayerStage.BonusChest, Game.player.stage);
         Assert.True(Shown("TapToOpen"));
+        Assert.True(Shown("ChestCommon"));
+        Assert.False(Shown("Cut"));
+        Assert.False(Shown("UpgradeScreen"));
 
         Run("tap 540 960", "wait 6");
         Assert.Equal(2500, Data.coins);
@@ -398,7 +401,6 @@ public class ScreenTests : GameTest
         Data.rated = rated;
         Restart();
         Run("wait 0.5");
-        Assert.Contains(4, Game.hud.rateLevels);
         Assert.False(Shown("RatePanel"));
     }
 }

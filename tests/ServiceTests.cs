@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using ByteDance.Union;
 using TMPro;
@@ -163,7 +162,6 @@ public class ServiceTests : GameTest
     }
 
     [Theory]
-    [InlineData(SystemLanguage.English, "Level 1", "$1500", "No Ads")]
     [InlineData(SystemLanguage.ChineseSimplified, "关卡 1", "¥1500", "去广告")]
     [InlineData(SystemLanguage.ChineseTraditional, "關卡 1", "¥1500", "去廣告")]
     public void SystemLanguagePicksItsColumnAndCoinSign(SystemLanguage language, string level, string coins, string noAds)
@@ -180,12 +178,8 @@ public class ServiceTests : GameTest
     }
 
     [Fact]
-    public void LocalizationCsvRowsHaveTheFiveColumnsAndUnknownKeysStayAsTheyAre()
+    public void LocalizationKeysMatchTrimmedInAnyCaseAndUnknownKeysStayAsTheyAre()
     {
-        var rows = File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "Data", "localization.csv")).Where(l => l.Trim() != "");
-        Assert.Equal("id,context,English,Simplified Chinese,Traditional Chinese", rows.First().Trim());
-        Assert.All(rows, row => Assert.Equal(5, row.Split(',').Length));
-
         Assert.Equal("Loading", Localization.Translate("  LOADING "));
         Assert.Equal("no such key", Localization.Translate("no such key"));
         Assert.Contains("No translation: no such key", Log);

@@ -466,7 +466,9 @@ namespace UnityEngine
             coroutines.RemoveAll(c => c.done);
         }
 
-        // Instantiate: clones the hierarchy, copies fields (CONTRACT.md rules), remaps references into it.
+        // Instantiate: clones the hierarchy and copies the components' public and [SerializeField] fields (all fields of
+        // stand-in types) whose values are serializable (objects, values, strings, arrays, lists, [Serializable] classes),
+        // pointing references to objects inside the hierarchy at their clones.
 
         internal static Object Clone(Object original, Transform parent, bool worldStays)
         {
