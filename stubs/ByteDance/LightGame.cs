@@ -184,28 +184,16 @@ namespace ByteDance.Union
 
     public interface ILGFullScreenVideoAdInteractionCallback
     {
-        void OnViewRenderSucc();
-        void OnViewRenderFail(int code, string message);
         void OnAdShow();
-        void OnAdVideoBarClick();
         void OnAdClose();
-        void OnVideoComplete();
-        void OnVideoError();
-        void OnSkippedVideo();
     }
 
     public interface ILGRewardAdInteractionCallback
     {
-        void OnViewRenderSucc();
-        void OnViewRenderFail(int code, string message);
-        void OnRewardVerifyFail();
         void OnAdShow();
-        void OnAdVideoBarClick();
         void OnAdClose();
         void OnVideoComplete();
-        void OnVideoError();
         void OnRewardVerify(bool rewardVerify, int rewardAmount, string rewardName);
-        void OnSkippedVideo();
     }
 
     public sealed class LGRewardVideoAd

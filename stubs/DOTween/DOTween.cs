@@ -197,15 +197,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T Play<T>(this T t) where T : Tween
-        {
-            if (t != null)
-            {
-                t.playing = true;
-            }
-            return t;
-        }
-
         public static void Restart(this Tween t, bool includeDelay = true, float changeDelayTo = -1f)
         {
             if (t == null)

@@ -42,8 +42,6 @@ namespace UnityEngine
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
 
-        public void SetParent(Transform parent) => SetParent(parent, true);
-
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p is null || p.destroyed)

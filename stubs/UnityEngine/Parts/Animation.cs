@@ -17,19 +17,12 @@ namespace UnityEngine
     public class AnimationClip : Object
     {
         public float length = 1f;
-        public bool loop;
         public List<AnimationEvent> events = new List<AnimationEvent>();
 
-        public AnimationClip()
-        {
-            name = "";
-        }
-
-        public AnimationClip(string name, float length, bool loop = false)
+        public AnimationClip(string name, float length)
         {
             this.name = name;
             this.length = length;
-            this.loop = loop;
         }
 
         public void AddEvent(AnimationEvent evt) => events.Add(evt);
@@ -44,13 +37,10 @@ namespace UnityEngine
     {
         public List<AnimationClip> clips = new List<AnimationClip>();
         public string defaultState;
-        public float speed = 1f;
         [NonSerialized] private AnimationClip _clip;
         [NonSerialized] private List<AnimationEvent> _events;
         [NonSerialized] private float _time;
         [NonSerialized] private int _next, _lastFrame = -10, _playFrame = -10;
-
-        public string currentState => _clip != null ? _clip.name : null;
 
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f)
         {
@@ -79,24 +69,15 @@ namespace UnityEngine
             }
             _lastFrame = Time.frameCount;
             var clip = _clip;
-            if (clip == null || (_time >= clip.length && !clip.loop))
+            if (clip == null || _time >= clip.length)
             {
                 return;
             }
-            _time += Time.deltaTime * speed;
-            while (true)
+            _time += Time.deltaTime;
+            while (_clip == clip && _next < _events.Count && _events[_next].time <= _time)
             {
-                while (_clip == clip && _next < _events.Count && _events[_next].time <= _time)
-                {
-                    var e = _events[_next++];
-                    Engine.SendMessage(gameObject, e.functionName, e.stringParameter);
-                }
-                if (_clip != clip || !clip.loop || clip.length <= 0f || _time < clip.length)
-                {
-                    return;
-                }
-                _time -= clip.length;
-                _next = 0;
+                var e = _events[_next++];
+                Engine.SendMessage(gameObject, e.functionName, e.stringParameter);
             }
         }
     }
@@ -125,28 +106,7 @@ namespace UnityEngine
     {
         private Keyframe[] _keys;
 
-        public AnimationCurve() : this(new Keyframe[0])
-        {
-        }
-
-        public AnimationCurve(params Keyframe[] keys) => this.keys = keys;
-
-        public Keyframe[] keys
-        {
-            get => (Keyframe[])_keys.Clone();
-            set => _keys = (value ?? new Keyframe[0]).OrderBy(k => k.time).ToArray();
-        }
-
-        public int length => _keys.Length;
-
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            float slope = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
-        }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
-            new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
+        public AnimationCurve(params Keyframe[] keys) => _keys = keys.OrderBy(k => k.time).ToArray();
 
         public float Evaluate(float time)
         {

@@ -19,7 +19,6 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1f;
         public bool loop;
         [NonSerialized] private float _time, _oneShot;
         [NonSerialized] private bool _playing;
@@ -36,12 +35,6 @@ namespace UnityEngine
         }
 
         public void Pause() => _playing = false;
-
-        public void Stop()
-        {
-            _playing = false;
-            _time = _oneShot = 0f;
-        }
 
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
         {
@@ -94,7 +87,6 @@ namespace UnityEngine
         }
 
         public bool isPlaying => _playing;
-        public int particleCount => _particles.Count;
 
         public void Emit(int count) => Add(count, startLifetime);
 

@@ -11,8 +11,6 @@ namespace UnityEngine.Events
 
     public delegate void UnityAction<T0>(T0 arg0);
 
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-
     /// <summary>
     /// A listener as the inspector wires it: a method of target, called with argument (an Object, remapped to the
     /// clone by Instantiate) or value (a bool/int/float/string/enum kept as text), else with the event's own
@@ -44,8 +42,6 @@ namespace UnityEngine.Events
                 hasArgument = argument != null
             });
         }
-
-        public int GetPersistentEventCount() => persistentCalls.Count;
 
         protected void InvokePersistent(params object[] args)
         {
@@ -114,8 +110,6 @@ namespace UnityEngine.Events
         [NonSerialized] private UnityAction _calls;
 
         public void AddListener(UnityAction call) => _calls += call;
-        public void RemoveListener(UnityAction call) => _calls -= call;
-        public void RemoveAllListeners() => _calls = null;
 
         public void Invoke()
         {
@@ -129,8 +123,6 @@ namespace UnityEngine.Events
         [NonSerialized] private UnityAction<T0> _calls;
 
         public void AddListener(UnityAction<T0> call) => _calls += call;
-        public void RemoveListener(UnityAction<T0> call) => _calls -= call;
-        public void RemoveAllListeners() => _calls = null;
 
         public void Invoke(T0 arg0)
         {
@@ -141,16 +133,6 @@ namespace UnityEngine.Events
 
     public class UnityEvent<T0, T1> : UnityEventBase
     {
-        [NonSerialized] private UnityAction<T0, T1> _calls;
-
-        public void AddListener(UnityAction<T0, T1> call) => _calls += call;
-        public void RemoveListener(UnityAction<T0, T1> call) => _calls -= call;
-        public void RemoveAllListeners() => _calls = null;
-
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            InvokePersistent(arg0, arg1);
-            _calls?.Invoke(arg0, arg1);
-        }
+        public void Invoke(T0 arg0, T1 arg1) => InvokePersistent(arg0, arg1);
     }
 }

@@ -31,24 +31,14 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public bool isKinematic;
-        public bool useGravity = true;
         public float mass = 1f;
         public float drag;
         public float angularDrag = 0.05f;
         public RigidbodyInterpolation interpolation;
         public CollisionDetectionMode collisionDetectionMode;
-        public Vector3 velocity;
-        public Vector3 angularVelocity;
 
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-
-        public void MovePosition(Vector3 position) => this.position = position;
-        public void MoveRotation(Quaternion rotation) => this.rotation = rotation;
-
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-        }
 
         public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
         {
@@ -87,7 +77,6 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh;
-        public bool convex;
 
         /// <summary>Without a sharedMesh it uses the MeshFilter's, as Unity fills it in when the collider is added.</summary>
         public override Bounds bounds
@@ -151,7 +140,7 @@ namespace UnityEngine
                 }
                 for (int j = 0; j < live.Count; j++)
                 {
-                    Vector3 lo = Geo.Max(boxes[i].min, boxes[j].min), hi = Geo.Min(boxes[i].max, boxes[j].max);
+                    Vector3 lo = Vector3.Max(boxes[i].min, boxes[j].min), hi = Vector3.Min(boxes[i].max, boxes[j].max);
                     if (i == j || ReferenceEquals(bodies[i], bodies[j]) || lo.x > hi.x || lo.y > hi.y || lo.z > hi.z
                         || now.Contains((live[j], live[i])) || !now.Add((live[i], live[j])))
                     {
@@ -159,7 +148,7 @@ namespace UnityEngine
                     }
                     if (!_touching.Contains((live[i], live[j])) && !_touching.Contains((live[j], live[i])))
                     {
-                        hits.Add((live[i], live[j], Geo.Max(lo, Geo.Min(hi, boxes[i].center))));
+                        hits.Add((live[i], live[j], Vector3.Max(lo, Vector3.Min(hi, boxes[i].center))));
                     }
                 }
             }

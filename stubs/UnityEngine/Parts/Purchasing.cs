@@ -21,14 +21,12 @@ namespace UnityEngine.Purchasing
 
     public class ProductMetadata
     {
-        public ProductMetadata(string priceString, decimal price, string currencyCode)
+        public ProductMetadata(decimal price, string currencyCode)
         {
-            localizedPriceString = priceString;
             localizedPrice = price;
             isoCurrencyCode = currencyCode;
         }
 
-        public string localizedPriceString { get; }
         public decimal localizedPrice { get; }
         public string isoCurrencyCode { get; }
     }
@@ -74,7 +72,7 @@ namespace UnityEngine.Purchasing
         public void PurchaseProduct()
         {
             var product = new Product(new ProductDefinition(productId),
-                new ProductMetadata("$" + price.ToString(System.Globalization.CultureInfo.InvariantCulture), price, isoCurrencyCode));
+                new ProductMetadata(price, isoCurrencyCode));
             bool pays = testPaysNext;
             testPaysNext = false;
             Debug.Log("IAP: purchase " + productId + (pays ? " completed (test)" : " declined"));

@@ -28,7 +28,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector3[] normals { get => (Vector3[])_normals.Clone(); set => _normals = (Vector3[])(value ?? new Vector3[0]).Clone(); }
         public Vector2[] uv { get => (Vector2[])_uv.Clone(); set => _uv = (Vector2[])(value ?? new Vector2[0]).Clone(); }
         public int[] triangles { get => (int[])_triangles.Clone(); set => _triangles = (int[])(value ?? new int[0]).Clone(); }
         public int vertexCount => _vertices.Length;
@@ -44,8 +43,8 @@ namespace UnityEngine
             Vector3 min = _vertices[0], max = _vertices[0];
             foreach (var v in _vertices)
             {
-                min = Geo.Min(min, v);
-                max = Geo.Max(max, v);
+                min = Vector3.Min(min, v);
+                max = Vector3.Max(max, v);
             }
             _bounds = Geo.MinMax(min, max);
         }
@@ -121,7 +120,7 @@ namespace UnityEngine
     {
         private bool _enabled = true;
         private Material[] _materials = new Material[0];
-        [NonSerialized] private bool _ownsFirst, _ownsAll;
+        [NonSerialized] private bool _ownsFirst;
 
         public bool enabled { get => _enabled; set => _enabled = value; }
 
@@ -146,7 +145,7 @@ namespace UnityEngine
                     _materials = new Material[1];
                 }
                 _materials[0] = value;
-                _ownsFirst = _ownsAll = false;
+                _ownsFirst = false;
             }
         }
 
@@ -156,7 +155,7 @@ namespace UnityEngine
             set
             {
                 _materials = (Material[])(value ?? new Material[0]).Clone();
-                _ownsFirst = _ownsAll = false;
+                _ownsFirst = false;
             }
         }
 
@@ -173,23 +172,6 @@ namespace UnityEngine
                 return sharedMaterial;
             }
             set => sharedMaterial = value;
-        }
-
-        public Material[] materials
-        {
-            get
-            {
-                if (!_ownsAll)
-                {
-                    for (int i = _ownsFirst ? 1 : 0; i < _materials.Length; i++)
-                    {
-                        _materials[i] = _materials[i] != null ? Copy(_materials[i]) : null;
-                    }
-                }
-                _ownsFirst = _ownsAll = true;
-                return sharedMaterials;
-            }
-            set => sharedMaterials = value;
         }
 
         private static Material Copy(Material m)
@@ -213,19 +195,11 @@ namespace UnityEngine
     {
         private Vector3[] _positions = new Vector3[2];
 
-        public int positionCount
-        {
-            get => _positions.Length;
-            set => Array.Resize(ref _positions, Math.Max(0, value));
-        }
-
         public void SetPosition(int index, Vector3 position) => _positions[index] = position;
-        public Vector3 GetPosition(int index) => _positions[index];
     }
 
     public class TrailRenderer : Renderer
     {
-        public float time = 5f;
     }
 
     /// <summary>Colours and floats by shader property name; color is "_Color".</summary>
@@ -240,16 +214,8 @@ namespace UnityEngine
             color = new Color(1f, 1f, 1f, 1f);
         }
 
-        public Material(Material source)
-        {
-            name = source.name;
-            _colors = new Dictionary<string, Color>(source._colors);
-            _floats = new Dictionary<string, float>(source._floats);
-        }
-
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
 
-        public bool HasProperty(string name) => _colors.ContainsKey(name) || _floats.ContainsKey(name);
         public Color GetColor(string name) => _colors.TryGetValue(name, out var c) ? c : default;
         public void SetColor(string name, Color value) => _colors[name] = value;
         public float GetFloat(string name) => _floats.TryGetValue(name, out var f) ? f : 0f;
@@ -270,10 +236,6 @@ namespace UnityEngine
 
     public class TextAsset : Object
     {
-        public TextAsset() : this("")
-        {
-        }
-
         public TextAsset(string text) => this.text = text;
 
         public string text { get; private set; }
@@ -290,8 +252,6 @@ namespace UnityEngine
     /// <summary>Box helpers shared by renderers and colliders.</summary>
     internal static class Geo
     {
-        internal static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
-        internal static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
         internal static Bounds MinMax(Vector3 min, Vector3 max) => new Bounds((min + max) * 0.5f, max - min);
 
         /// <summary>World box around the 8 transformed corners of a local box.</summary>
@@ -301,8 +261,8 @@ namespace UnityEngine
             for (int i = 0; i < 8; i++)
             {
                 var p = t.TransformPoint(new Vector3((i & 1) == 0 ? lo.x : hi.x, (i & 2) == 0 ? lo.y : hi.y, (i & 4) == 0 ? lo.z : hi.z));
-                min = i == 0 ? p : Min(min, p);
-                max = i == 0 ? p : Max(max, p);
+                min = i == 0 ? p : Vector3.Min(min, p);
+                max = i == 0 ? p : Vector3.Max(max, p);
             }
             return MinMax(min, max);
         }

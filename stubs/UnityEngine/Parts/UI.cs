@@ -8,9 +8,6 @@ namespace UnityEngine.UI
 {
     public class Graphic : Behaviour
     {
-        public Color color = new Color(1f, 1f, 1f, 1f);
-        public bool raycastTarget = true;
-
         public RectTransform rectTransform => GetComponent<RectTransform>();
     }
 
@@ -161,21 +158,18 @@ namespace UnityEngine.UI
         private float _value;
 
         /// <summary>Clamped to minValue..maxValue (0..1).</summary>
-        public float value { get => _value; set => Set(value, true); }
-
-        public void SetValueWithoutNotify(float input) => Set(input, false);
-
-        private void Set(float input, bool sendCallback)
+        public float value
         {
-            input = Mathf.Clamp(input, minValue, maxValue);
-            if (_value == input)
+            get => _value;
+            set
             {
-                return;
-            }
-            _value = input;
-            if (sendCallback)
-            {
-                onValueChanged.Invoke(input);
+                value = Mathf.Clamp(value, minValue, maxValue);
+                if (_value == value)
+                {
+                    return;
+                }
+                _value = value;
+                onValueChanged.Invoke(value);
             }
         }
     }
