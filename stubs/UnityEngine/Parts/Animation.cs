@@ -16,7 +16,7 @@ namespace UnityEngine
     /// <summary>A state of an Animator: its name is the state name; only its length and events are played.</summary>
     public class AnimationClip : Object
     {
-        public float length = 1f;
+        public float length;
         public List<AnimationEvent> events = new List<AnimationEvent>();
 
         public AnimationClip(string name, float length)

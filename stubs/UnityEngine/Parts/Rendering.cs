@@ -7,7 +7,6 @@ namespace UnityEngine
     public class Mesh : Object
     {
         private Vector3[] _vertices = new Vector3[0];
-        private Vector3[] _normals = new Vector3[0];
         private Vector2[] _uv = new Vector2[0];
         private int[] _triangles = new int[0];
         private Bounds _bounds;
@@ -49,30 +48,15 @@ namespace UnityEngine
             _bounds = Geo.MinMax(min, max);
         }
 
-        /// <summary>Area-weighted vertex normals from the triangles.</summary>
+        /// <summary>Lighting data: nothing here draws or reads normals, so none are kept.</summary>
         public void RecalculateNormals()
         {
-            var n = new Vector3[_vertices.Length];
-            for (int i = 0; i + 2 < _triangles.Length; i += 3)
-            {
-                int a = _triangles[i], b = _triangles[i + 1], c = _triangles[i + 2];
-                var face = Vector3.Cross(_vertices[b] - _vertices[a], _vertices[c] - _vertices[a]);
-                n[a] += face;
-                n[b] += face;
-                n[c] += face;
-            }
-            for (int i = 0; i < n.Length; i++)
-            {
-                n[i] = n[i].normalized;
-            }
-            _normals = n;
         }
 
         protected internal override Object CloneObject()
         {
             var m = (Mesh)base.CloneObject();
             m._vertices = (Vector3[])_vertices.Clone();
-            m._normals = (Vector3[])_normals.Clone();
             m._uv = (Vector2[])_uv.Clone();
             m._triangles = (int[])_triangles.Clone();
             return m;
@@ -193,9 +177,10 @@ namespace UnityEngine
 
     public class LineRenderer : Renderer
     {
-        private Vector3[] _positions = new Vector3[2];
-
-        public void SetPosition(int index, Vector3 position) => _positions[index] = position;
+        /// <summary>Drawing only: nothing here draws or reads the line, so it is not kept.</summary>
+        public void SetPosition(int index, Vector3 position)
+        {
+        }
     }
 
     public class TrailRenderer : Renderer
