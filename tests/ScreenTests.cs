@@ -25,6 +25,12 @@ public class ScreenTests : GameTest
     private void GrindAndSharpen(int y) => Run("wait 2", "press 540 700", "drag 540 " + y + " 0.5", "release", "wait 2",
         "press 1000 800", "drag 1055 966 0.2", "drag 279 966 1", "drag 279 412 0.5", "drag 1055 412 1", "release", "wait 3");
 
+    /// <summary>Up to six seconds of frames, until the gift stage begins.</summary>
+    private void UntilGift()
+    {
+        for (int i = 0; i < 60 && Game.player.stage != PlayerStage.Gift; i++) Run("wait 0.1");
+    }
+
     private static int MysteryParts => Game.items.Skip(9).Take(9).Sum(i => i.unlocked);
 
     // Job 7: gift.
@@ -52,7 +58,7 @@ public class ScreenTests : GameTest
         Run("click Play");
         WinLevel();
         Run("click Next");
-        for (int i = 0; i < 60 && Game.player.stage != PlayerStage.Gift; i++) Run("wait 0.1");
+        UntilGift();
         Assert.True(Host.Find("TimerFill").GetComponent<Image>().fillAmount > 0.9f);
     }
 
@@ -87,7 +93,7 @@ public class ScreenTests : GameTest
         Restart();
         WinLevel();
         Run("click Next");
-        for (int i = 0; i < 60 && Game.player.stage != PlayerStage.Gift; i++) Run("wait 0.1");
+        UntilGift();
         Run("wait 0.25");
         var labels = new List<string>();
         for (int i = 0; i < 5; i++)
