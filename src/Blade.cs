@@ -239,8 +239,8 @@ public class Blade : MonoBehaviour
                     // stageDelta, so the stage can still be finished.
                     for (int j = i + 1; j < pointsCount && (!Mathf.Approximately(vertices[l0 + j].x, vertices[l5 + j].x) || j == pointsCount - 1); j++)
                     {
-                        delta -= Mathf.Abs(vertices[l5 + i].x - bladeVertices[l5 + i].x) - Mathf.Abs(vertices[l0 + i].x - bladeVertices[l5 + i].x);
-                        delta -= Mathf.Abs(vertices[l0 + i].x - bladeVertices[l0 + i].x) - Mathf.Abs(vertices[l0 + i].x - bladeVertices[l0 + i].x);
+                        delta -= Mathf.Abs(vertices[l5 + j].x - bladeVertices[l5 + j].x) - Mathf.Abs(vertices[l0 + i].x - bladeVertices[l5 + j].x);
+                        delta -= Mathf.Abs(vertices[l0 + j].x - bladeVertices[l0 + j].x) - Mathf.Abs(vertices[l0 + i].x - bladeVertices[l0 + j].x);
                         for (int k = 0; k < 6; k++)
                         {
                             vertices[k * pointsCount + j].x = vertices[l0 + i].x;
@@ -261,8 +261,8 @@ public class Blade : MonoBehaviour
                 {
                     for (int j = i - 1; j >= 0 && (!Mathf.Approximately(vertices[l0 + j].x, vertices[l5 + j].x) || j == 0); j--)
                     {
-                        delta -= Mathf.Abs(vertices[l5 + i].x - bladeVertices[l5 + i].x) - Mathf.Abs(vertices[l0 + i].x - bladeVertices[l5 + i].x);
-                        delta -= Mathf.Abs(vertices[l0 + i].x - bladeVertices[l0 + i].x) - Mathf.Abs(vertices[l0 + i].x - bladeVertices[l0 + i].x);
+                        delta -= Mathf.Abs(vertices[l5 + j].x - bladeVertices[l5 + j].x) - Mathf.Abs(vertices[l0 + i].x - bladeVertices[l5 + j].x);
+                        delta -= Mathf.Abs(vertices[l0 + j].x - bladeVertices[l0 + j].x) - Mathf.Abs(vertices[l0 + i].x - bladeVertices[l0 + j].x);
                         for (int k = 0; k < 6; k++)
                         {
                             vertices[k * pointsCount + j].x = vertices[l0 + i].x;

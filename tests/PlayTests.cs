@@ -353,4 +353,24 @@ public class PlayTests : GameTest
         Assert.True(Blade.quality < 0.75f, "quality " + Blade.quality);
         Assert.False(Game.weapon.broken);
     }
+
+    [Theory]
+    [InlineData(20)] // near the tip: the tip beyond is trimmed
+    [InlineData(4)] // near the base: the stub below is trimmed
+    public void ACutThroughNearAnEndTrimsItAndCountsTheTrimmedColumnsInDelta(int column)
+    {
+        Run("wait 2");
+        Vector3 through = Blade.faces[0].transform.TransformPoint(new Vector3(-1f, (column - 2) * Blade.step, 0f));
+        Assert.True(Blade.Grind(through, true) > 0);
+        Assert.False(Game.weapon.broken);
+
+        // delta stays the distance of both edges from the finished shape, the trimmed columns included.
+        Blade.UpdateMesh(false);
+        Vector3[] v = Blade.blade.vertices, shape = Game.weaponPrefab.GetComponentInChildren<Blade>(true).blade.vertices;
+        int n = Blade.pointsCount;
+        float distance = 0f;
+        for (int i = 0; i < n; i++)
+            distance += Mathf.Abs(v[i].x - shape[i].x) + Mathf.Abs(v[5 * n + i].x - shape[5 * n + i].x);
+        Assert.Equal(distance, Blade.delta, 3);
+    }
 }
