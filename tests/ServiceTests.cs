@@ -257,9 +257,11 @@ public class ComponentTests : GameTest
 
         Assert.Equal('0', validator.Validate(ref text, ref pos, '0'));
         Assert.Equal('9', validator.Validate(ref text, ref pos, '9'));
+        Assert.Equal("1209", text);
         Assert.Equal(4, pos);
         foreach (char c in "/:a -٣")
             Assert.Equal('\0', validator.Validate(ref text, ref pos, c));
+        Assert.Equal("1209", text);
         Assert.Equal(4, pos);
     }
 

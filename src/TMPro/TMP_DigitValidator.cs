@@ -11,7 +11,8 @@ namespace TMPro
 			{
 				return '\0';
 			}
-			// pos moves one place past the accepted digit.
+			// A custom validator edits the text itself: the digit is appended and pos moves past it.
+			text += ch;
 			pos++;
 			return ch;
 		}
