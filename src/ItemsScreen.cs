@@ -288,10 +288,11 @@ public class ItemsScreen : MonoBehaviour
         commonUnlock.interactable = commonUpgrade.interactable = mysteryUpgrade.interactable = levelUpgrade.interactable = false;
 
         // Coins are deducted first; the part upgrade runs when the coin animation sequence
-        // finishes.
+        // finishes, on the item paid for even if another slot is selected meanwhile.
+        int index = selected;
         Game.active.hud.overlayScreen.AddCoins(cost.transform.position, -items[selected].upgradeCost)
         .AppendCallback(
-                () => Upgrade (selected)
+                () => Upgrade (index)
                 );
     }
 

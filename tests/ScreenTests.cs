@@ -170,11 +170,15 @@ public class ScreenTests : GameTest
         Assert.Equal(2, Game.items.Take(9).Count(i => i.unlocked > 0));
         Assert.NotEqual(0, Data.item);
         Assert.Equal(1, Game.items[Data.item].unlocked);
+        int other = Data.item;
 
         Run("click Slot 1");
         Assert.Equal(0, Data.item);
-        Run("click CommonUpgrade", "wait 2");
+        // Another slot tapped while the coins fly: the item paid for still gets the part.
+        Run("click CommonUpgrade", "click Slot " + (other + 1), "wait 2");
+        Assert.Equal(other, Data.item);
         Assert.Equal(2, Game.items[0].unlocked);
+        Assert.Equal(1, Game.items[other].unlocked);
         Assert.Equal(1400 - Game.items[0].upgradeCost, Data.coins);
 
         Run("click CloseItems");
