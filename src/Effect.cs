@@ -208,12 +208,15 @@ public class Effect : MonoBehaviour
 
         var emitParams = new ParticleSystem.EmitParams();
         emitParams.startColor = color;
-        // This sets the color on the shared trail material instance, so it changes trails of other
-        // liquid effects too.
-        liquid.GetComponent<ParticleSystemRenderer>().trailMaterial.color = color;
+        // Each liquid colours its own copy of the trail material, so other liquids' trails keep
+        // their colours; the copy goes with the effect.
+        var trail = liquid.GetComponent<ParticleSystemRenderer>();
+        trail.trailMaterial = Instantiate(trail.trailMaterial);
+        trail.trailMaterial.color = color;
 
         liquid.Emit(emitParams, 50);
         Destroy(liquid.gameObject, 5f);
+        Destroy(trail.trailMaterial, 5f);
 
         if (Data.sound)
         {
