@@ -113,8 +113,9 @@ public class PlayScreen : MonoBehaviour
         {
             stages[index].value = 1;
             DOTween.Kill(stages[index].transform);
-            // Scale is reset before punching, since the killed tween may have left it mid-scale.
-            stages[index].transform.localScale = Vector3.one;
+            // The bar is still the selected one: its stretch is set again before punching, since
+            // the killed tween may have left it mid-scale.
+            stages[index].transform.localScale = new Vector3(1f, 1.5f, 1f);
             stages[index].transform.DOPunchScale(0.4f * Vector3.one, 0.5f);
 
             // Only on level 1 and the first three bars is the release hint shown, delayed 0.5 s;
