@@ -223,8 +223,8 @@ public class Weapon : MonoBehaviour
 			gameObject.layer = LayerMask.NameToLayer("Cuttable");
 			gameObject.transform.position = this.blade.transform.position;
 			gameObject.transform.eulerAngles = this.blade.transform.eulerAngles;
-			UnityEngine.Object.Instantiate<MeshRenderer>(this.blade.faces[0], gameObject.transform, true).GetComponent<MeshFilter>().mesh = mesh;
-			UnityEngine.Object.Instantiate<MeshRenderer>(this.blade.backs[0], gameObject.transform, true).GetComponent<MeshFilter>().mesh = mesh;
+			UnityEngine.Object.Instantiate<MeshRenderer>(this.blade.faces[i], gameObject.transform, true).GetComponent<MeshFilter>().mesh = mesh;
+			UnityEngine.Object.Instantiate<MeshRenderer>(this.blade.backs[i], gameObject.transform, true).GetComponent<MeshFilter>().mesh = mesh;
 			BoxCollider boxCollider = gameObject.AddComponent<BoxCollider>();
 			Bounds bounds = mesh.bounds;
 			boxCollider.center = new Vector3(bounds.center.x, bounds.center.y, 0f);
