@@ -620,10 +620,10 @@ public class Blade : MonoBehaviour
     public Sequence FinishBlades()
     {
         Sequence seq = DOTween.Sequence();
-        faces[0].transform.DOLocalMove(positions[0], 1f);
-        faces[0].transform.DOLocalRotate(angles[0], 1f);
-        backs[0].transform.DOLocalMove(positions[0], 1f);
-        backs[0].transform.DOLocalRotate(angles[0], 1f);
+        seq.Join(faces[0].transform.DOLocalMove(positions[0], 1f));
+        seq.Join(faces[0].transform.DOLocalRotate(angles[0], 1f));
+        seq.Join(backs[0].transform.DOLocalMove(positions[0], 1f));
+        seq.Join(backs[0].transform.DOLocalRotate(angles[0], 1f));
         for (int i = 1; i < faces.Length; i++)
         {
             if (other != null)
