@@ -68,22 +68,22 @@ public class Weapon : MonoBehaviour
 		Sequence sequence = DOTween.Sequence();
 		// The axis normal to both aim rays serves as the up vector for both poses, so start and
 		// end lie in one swing plane. It is zero when the rays are parallel.
-		Vector3 vector = Vector3.Cross(end.direction, start.direction);
-		Quaternion quaternion = Quaternion.Euler(-90f, 180f, 30f);
-		Quaternion quaternion2 = Quaternion.Euler(-90f, 180f, -30f);
+		Vector3 up = Vector3.Cross(end.direction, start.direction);
+		Quaternion startTilt = Quaternion.Euler(-90f, 180f, 30f);
+		Quaternion endTilt = Quaternion.Euler(-90f, 180f, -30f);
 		// The blade is placed 2 units out along each ray from its origin.
-		float num = 2f;
-		Vector3 eulerAngles = (Quaternion.LookRotation(start.direction, vector) * quaternion).eulerAngles;
-		Vector3 eulerAngles2 = (Quaternion.LookRotation(end.direction, vector) * quaternion2).eulerAngles;
-		eulerAngles2.y = Mathf.LerpAngle(eulerAngles.y, eulerAngles2.y, 1f);
-		sequence.Append(this.body.DOMove(start.origin + num * start.direction, 0.5f, false));
-		sequence.Join(this.body.DORotate(eulerAngles, 0.5f, RotateMode.Fast));
+		float distance = 2f;
+		Vector3 startAngles = (Quaternion.LookRotation(start.direction, up) * startTilt).eulerAngles;
+		Vector3 endAngles = (Quaternion.LookRotation(end.direction, up) * endTilt).eulerAngles;
+		endAngles.y = Mathf.LerpAngle(startAngles.y, endAngles.y, 1f);
+		sequence.Append(this.body.DOMove(start.origin + distance * start.direction, 0.5f, false));
+		sequence.Join(this.body.DORotate(startAngles, 0.5f, RotateMode.Fast));
 		// CutStart fires between the 0.5 s wind-up and the 0.3 s swing, so colliders hit things
 		// only during the swing.
-		sequence.AppendCallback(new TweenCallback(this.CutStart));
-		sequence.Append(this.body.DOMove(end.origin + num * end.direction, 0.3f, false));
-		sequence.Join(this.body.DORotate(eulerAngles2, 0.3f, RotateMode.Fast));
-		sequence.AppendCallback(new TweenCallback(this.CutStop));
+		sequence.AppendCallback(this.CutStart);
+		sequence.Append(this.body.DOMove(end.origin + distance * end.direction, 0.3f, false));
+		sequence.Join(this.body.DORotate(endAngles, 0.3f, RotateMode.Fast));
+		sequence.AppendCallback(this.CutStop);
 		return sequence;
 	}
 
@@ -131,7 +131,7 @@ public class Weapon : MonoBehaviour
 
 	private void End()
 	{
-		Ray ray = Camera.main.ScreenPointToRay(new Vector3((float)Screen.width / 2f, (float)Screen.height / 3f));
+		Ray ray = Camera.main.ScreenPointToRay(new Vector3(Screen.width / 2f, Screen.height / 3f));
 		base.transform.DOMove(ray.origin + 2f * ray.direction, 1f, false).OnComplete(delegate()
 		{
 			base.transform.position = ray.origin + 2f * ray.direction;
@@ -168,10 +168,9 @@ public class Weapon : MonoBehaviour
 		base.enabled = false;
 		this.renderers = base.GetComponentsInChildren<MeshRenderer>();
 		this.materials = new List<Material>();
-		MeshRenderer[] array = this.renderers;
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < this.renderers.Length; i++)
 		{
-			this.materials.AddRange(array[i].sharedMaterials);
+			this.materials.AddRange(this.renderers[i].sharedMaterials);
 		}
 	}
 
@@ -180,15 +179,14 @@ public class Weapon : MonoBehaviour
 	/// </summary>
 	public void SetLocked()
 	{
-		MeshRenderer[] array = this.renderers;
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < this.renderers.Length; i++)
 		{
-			Material[] array2 = new Material[array[i].sharedMaterials.Length];
-			for (int j = 0; j < array2.Length; j++)
+			Material[] locked = new Material[this.renderers[i].sharedMaterials.Length];
+			for (int j = 0; j < locked.Length; j++)
 			{
-				array2[j] = Game.active.lockedMaterial;
+				locked[j] = Game.active.lockedMaterial;
 			}
-			array[i].sharedMaterials = array2;
+			this.renderers[i].sharedMaterials = locked;
 		}
 	}
 
@@ -200,7 +198,7 @@ public class Weapon : MonoBehaviour
 		player.enabled = false;
 		Sequence sequence = DOTween.Sequence();
 		sequence.AppendInterval(0.5f);
-		sequence.OnComplete(new TweenCallback(player.Break));
+		sequence.OnComplete(player.Break);
 	}
 
 	/// <summary>
@@ -215,24 +213,24 @@ public class Weapon : MonoBehaviour
 		{
 			return;
 		}
-		Mesh mesh = cutLower ? slicedHull.lowerHull : slicedHull.upperHull;
-		Mesh mesh2 = cutLower ? slicedHull.upperHull : slicedHull.lowerHull;
+		Mesh cutOff = cutLower ? slicedHull.lowerHull : slicedHull.upperHull;
+		Mesh kept = cutLower ? slicedHull.upperHull : slicedHull.lowerHull;
 		for (int i = 0; i < this.blade.faces.Length; i++)
 		{
-			GameObject gameObject = new GameObject();
-			gameObject.layer = LayerMask.NameToLayer("Cuttable");
-			gameObject.transform.position = this.blade.transform.position;
-			gameObject.transform.eulerAngles = this.blade.transform.eulerAngles;
-			UnityEngine.Object.Instantiate<MeshRenderer>(this.blade.faces[i], gameObject.transform, true).GetComponent<MeshFilter>().mesh = mesh;
-			UnityEngine.Object.Instantiate<MeshRenderer>(this.blade.backs[i], gameObject.transform, true).GetComponent<MeshFilter>().mesh = mesh;
-			BoxCollider boxCollider = gameObject.AddComponent<BoxCollider>();
-			Bounds bounds = mesh.bounds;
+			GameObject piece = new GameObject();
+			piece.layer = LayerMask.NameToLayer("Cuttable");
+			piece.transform.position = this.blade.transform.position;
+			piece.transform.eulerAngles = this.blade.transform.eulerAngles;
+			UnityEngine.Object.Instantiate<MeshRenderer>(this.blade.faces[i], piece.transform, true).GetComponent<MeshFilter>().mesh = cutOff;
+			UnityEngine.Object.Instantiate<MeshRenderer>(this.blade.backs[i], piece.transform, true).GetComponent<MeshFilter>().mesh = cutOff;
+			BoxCollider boxCollider = piece.AddComponent<BoxCollider>();
+			Bounds bounds = cutOff.bounds;
 			boxCollider.center = new Vector3(bounds.center.x, bounds.center.y, 0f);
 			// The collider is twice the mesh depth, so the thin piece still collides.
 			boxCollider.size = new Vector3(bounds.size.x, bounds.size.y, 2f * bounds.size.z);
-			gameObject.AddComponent<Rigidbody>().AddTorque(new Vector3(0.03f, 0f, 0f), ForceMode.Impulse);
+			piece.AddComponent<Rigidbody>().AddTorque(new Vector3(0.03f, 0f, 0f), ForceMode.Impulse);
 			// Flying pieces are removed after 3 seconds.
-			UnityEngine.Object.Destroy(gameObject.gameObject, 3f);
+			UnityEngine.Object.Destroy(piece, 3f);
 		}
 		// Only a breaking cut shortens the blade, and only then is the player stopped.
 		if (!broken)
@@ -241,8 +239,8 @@ public class Weapon : MonoBehaviour
 		}
 		for (int j = 0; j < this.blade.faces.Length; j++)
 		{
-			this.blade.faces[j].GetComponent<MeshFilter>().mesh = mesh2;
-			this.blade.backs[j].GetComponent<MeshFilter>().mesh = mesh2;
+			this.blade.faces[j].GetComponent<MeshFilter>().mesh = kept;
+			this.blade.backs[j].GetComponent<MeshFilter>().mesh = kept;
 		}
 		this.Break();
 	}
