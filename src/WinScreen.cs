@@ -1,4 +1,3 @@
-using System;
 using DG.Tweening;
 using TMPro;
 using UnityEngine;
@@ -23,7 +22,7 @@ public class WinScreen : MonoBehaviour
 		this.ribbonDown = this.winRibbon.rectTransform.localPosition;
 		// Half a screen height above the resting spot, so the ribbon starts off-screen before it
 		// drops in.
-		this.ribbonUp = this.ribbonDown + Vector3.up * (float)Screen.height / 2f;
+		this.ribbonUp = this.ribbonDown + Vector3.up * Screen.height / 2f;
 	}
 
 	public void Intro()
@@ -31,12 +30,12 @@ public class WinScreen : MonoBehaviour
 		base.gameObject.SetActive(true);
 		this.ResetState();
 		this.money.text = L10n.T("$") + "0";
-		Weapon weapon = Game.active.hud.playScreen.client.weapon;
-		Weapon weapon2 = Game.active.weapon;
+		Weapon source = Game.active.hud.playScreen.client.weapon;
+		Weapon weapon = Game.active.weapon;
 		// Read before the comparison runs, so the reward uses the quality at the moment the screen
 		// opened.
-		float quality = weapon2.blade.quality;
-		this._comparer.Compare(weapon, weapon2).OnComplete(delegate()
+		float quality = weapon.blade.quality;
+		this._comparer.Compare(source, weapon).OnComplete(delegate()
 		{
 			this.rewardPanel.SetActive(true);
 			this.progress.DOValue(quality, 1f, false).OnUpdate(delegate()
@@ -138,11 +137,11 @@ public class WinScreen : MonoBehaviour
 		Analytics.Failed(this.score);
 		if (Game.active.weapon.broken)
 		{
-			Analytics.Event("Win:Break", (float)this.score);
+			Analytics.Event("Win:Break", this.score);
 		}
 		else
 		{
-			Analytics.Event("Win:LowScore", (float)this.score);
+			Analytics.Event("Win:LowScore", this.score);
 		}
 		Effect.active.Fail();
 		this.portrait.sprite = Game.active.client.sad;
@@ -154,11 +153,11 @@ public class WinScreen : MonoBehaviour
 
 	private void Animate()
 	{
-		float num = 0.2f;
-		DOTween.Sequence().Join(this.client.DOBlendableLocalMoveBy(Vector3.up * 30f, num, false).SetLoops(2, LoopType.Yoyo));
+		float duration = 0.2f;
+		DOTween.Sequence().Join(this.client.DOBlendableLocalMoveBy(Vector3.up * 30f, duration, false).SetLoops(2, LoopType.Yoyo));
 		this.ribbon.gameObject.SetActive(true);
 		this.ribbon.rectTransform.localPosition = this.ribbonUp;
-		this.ribbon.rectTransform.DOLocalMove(this.ribbonDown, num * 3f, false).SetEase(Ease.OutQuart);
+		this.ribbon.rectTransform.DOLocalMove(this.ribbonDown, duration * 3f, false).SetEase(Ease.OutQuart);
 	}
 
 	/// <summary>
@@ -204,7 +203,7 @@ public class WinScreen : MonoBehaviour
 
 	private void NextFinish()
 	{
-		DG.Tweening.Sequence sequence = this._game.hud.overlayScreen.AddCoins(this.money.transform.position, this._rewardCount, false, 1f);
+		Sequence sequence = this._game.hud.overlayScreen.AddCoins(this.money.transform.position, this._rewardCount, false, 1f);
 		sequence.AppendCallback(() => this.accuracy.gameObject.SetActive(false));
 		sequence.Append(this._game.hud.mainScreen.AddAccuracy(this.accuracy.transform.position, this.progress.value));
 		sequence.OnComplete(delegate()
@@ -230,7 +229,7 @@ public class WinScreen : MonoBehaviour
 		// When an interstitial is ready, NextFinish runs as its callback.
 		if (this._game.ads.IsInterstitialReady)
 		{
-			this._game.ads.Interstitial(new Action(this.NextFinish));
+			this._game.ads.Interstitial(this.NextFinish);
 			return;
 		}
 		this.NextFinish();
@@ -242,11 +241,11 @@ public class WinScreen : MonoBehaviour
 		// Uses the same 0.5 threshold as the reward to label the retry.
 		if (this.progress.value > 0.5f)
 		{
-			Analytics.Event("Win:WinRetry", (float)this.score);
+			Analytics.Event("Win:WinRetry", this.score);
 		}
 		else
 		{
-			Analytics.Event("Win:LoseRetry", (float)this.score);
+			Analytics.Event("Win:LoseRetry", this.score);
 		}
 		this.buttons.SetActive(false);
 		this.rewardPanel.SetActive(false);
