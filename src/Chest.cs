@@ -44,12 +44,12 @@ public class Chest : MonoBehaviour
 
         // All coins launch within about 2 seconds, whatever the count: 10 coins are spaced 0.2 s
         // apart, each starting 0.5 s late.
-        float cash = 2f/money.transform.childCount;
+        float interval = 2f/money.transform.childCount;
 
         for (int i = 0; i < money.transform.childCount; i++)
         {
             var moneyItem = money.transform.GetChild(i);
-            float time = i*cash + 0.5f;
+            float time = i*interval + 0.5f;
             Vector3[] path = new Vector3[2];
             path[0] = moneyItem.transform.position + 1f*Vector3.up + 0.3f*UnityEngine.Random.insideUnitSphere;
             path[1] = total.transform.position;

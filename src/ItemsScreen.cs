@@ -234,7 +234,7 @@ public class ItemsScreen : MonoBehaviour
         // the end of Upgrade.
         commonUnlock.interactable = commonUpgrade.interactable = mysteryUpgrade.interactable = levelUpgrade.interactable = false;
 
-        var s = Game.active.hud.overlayScreen.AddCoins(commonUnlockCost.transform.position, -unlockStartCost);
+        var sequence = Game.active.hud.overlayScreen.AddCoins(commonUnlockCost.transform.position, -unlockStartCost);
 
         // Assumes at least one common item is still locked; the unlock button is hidden otherwise.
         var left = commonPrefabs.Where(item => item.unlocked == 0).ToList();
@@ -245,7 +245,7 @@ public class ItemsScreen : MonoBehaviour
             // slowing to a stop.
             for (int i = 0; i < 30; i++)
             {
-                s.AppendCallback(
+                sequence.AppendCallback(
                         () =>
                         {
                             var become = UnityEngine.Random.Range(0, left.Count);
@@ -260,12 +260,12 @@ public class ItemsScreen : MonoBehaviour
                             Effect.active.Click();
                         });
 
-                s.AppendInterval(i < 15 ? 0.1f : 0.1f + 0.4f * (i - 15) / 15f);
+                sequence.AppendInterval(i < 15 ? 0.1f : 0.1f + 0.4f * (i - 15) / 15f);
             }
         }
 
-        s.AppendInterval (0.25f);
-        s.AppendCallback(
+        sequence.AppendInterval (0.25f);
+        sequence.AppendCallback(
                 () =>
                 {
                     // The roulette's last index is the result, so the slot shown last is always
@@ -316,8 +316,8 @@ public class ItemsScreen : MonoBehaviour
         var progress = progresses[index];
         var model = toggles[index].transform.Find("Model");
         // Original scale and position are captured so the model can return to its grid cell.
-        var t = model.localScale;
-        var p = model.localPosition;
+        var scale = model.localScale;
+        var position = model.localPosition;
 
         toggles[index].targetGraphic.enabled = false;
 
@@ -333,10 +333,10 @@ public class ItemsScreen : MonoBehaviour
                         Effect.active.Unlock(item.transform.position, 0.3f);
                         item.unlocked++;
 
-                        model.DOScale(t, duration: .5f)
+                        model.DOScale(scale, duration: .5f)
                         .SetDelay(1f);
 
-                        model.DOLocalMove(p, duration: .5f)
+                        model.DOLocalMove(position, duration: .5f)
                         .SetDelay(1f)
                         .OnComplete(
                                 () => 

@@ -29,16 +29,16 @@ public class OverlayScreen : MonoBehaviour {
         var sizef = coinCount.transform.TransformVector(coinCount.GetRenderedValues());
 
         var plus = Instantiate(coinPlus, coinCount.transform.parent);
-        Vector3 b = Vector3.zero;
+        Vector3 target = Vector3.zero;
         // Gains fly from the point to the counter; spends fly from the counter out to the point.
         if (count > 0) {
             plus.text = "+" + L10n.T("$") + count;
             plus.transform.position = point;
-            b = coinCount.transform.position - Vector3.right * sizef.x / 2f;
+            target = coinCount.transform.position - Vector3.right * sizef.x / 2f;
         } else {
             plus.text = "-" + L10n.T("$") + (-count);
             plus.transform.position = coinCount.transform.position - Vector3.right * sizef.x / 2f;
-            b = point;
+            target = point;
             // Spends refresh the counter immediately, gains only when the label lands.
             PunchCoins();
         }
@@ -50,7 +50,7 @@ public class OverlayScreen : MonoBehaviour {
         var seq = DOTween.Sequence();
 
         seq.AppendInterval(isGift ? 1f : 0f);
-        seq.Append(plus.transform.DOMove(b, duration));
+        seq.Append(plus.transform.DOMove(target, duration));
         seq.Join(plus.transform.DOScale(plus.transform.localScale / 2f, duration));
         seq.AppendCallback(() => {
             if(count > 0) {
