@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Jobs 2 to 6 (grind, sharpen, upgrade offer, cut, win) played through the host, and the blade rules they rest on.
+/// Grinding, sharpening, the upgrade offer, cutting and the Win screen, played through the host, and the blade rules they rest on.
 /// </summary>
 public class PlayTests : GameTest
 {
@@ -46,7 +46,7 @@ public class PlayTests : GameTest
 
     void Swipe() => Run("press 900 1400", "drag 200 500 0.2", "release");
 
-    // Job 2: grinding
+    // Grinding
 
     [Fact]
     public void GrindingNarrowsTheStageFillsItsBarAndPleasesTheClient()
@@ -107,7 +107,7 @@ public class PlayTests : GameTest
         Assert.Contains("Win:Break", Log);
     }
 
-    // Job 3: sharpening
+    // Sharpening
 
     [Fact]
     public void SharpeningRaisesProgressAndReleaseWhenDoneFitsTheHandle()
@@ -138,7 +138,7 @@ public class PlayTests : GameTest
         Assert.False(Shown("Play"));
     }
 
-    // Job 4: the upgrade offer
+    // The upgrade offer
 
     [Theory]
     [InlineData(0, 1, false)] // level 6
@@ -177,7 +177,7 @@ public class PlayTests : GameTest
         Assert.True(Shown("Cut"));
     }
 
-    // Job 5: cutting
+    // Cutting
 
     [Fact]
     public void LongSwipeSwingsTheWeaponAndSlicesTheItem()
@@ -247,7 +247,7 @@ public class PlayTests : GameTest
         Assert.Equal(PlayerStage.Cut, Stage);
     }
 
-    // Job 6: the Win screen
+    // The Win screen
 
     [Theory]
     [InlineData(2.6f, "$100", "WinRibbon")] // quality 0.75

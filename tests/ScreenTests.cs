@@ -33,7 +33,7 @@ public class ScreenTests : GameTest
 
     private static int MysteryParts => Game.items.Skip(9).Take(9).Sum(i => i.unlocked);
 
-    // Job 7: gift.
+    // Gift.
     [Fact]
     public void FullGiftProgressOpensTheGiftAfterWinAndTheFirstGiftGivesItemFourteen()
     {
@@ -112,7 +112,7 @@ public class ScreenTests : GameTest
         Assert.Equal(0, Game.items[14].unlocked);
     }
 
-    // Job 8: sets.
+    // Sets.
     [Fact]
     public void AfterNextTheWeaponJoinsItsSetAndSwipesAndTogglesChangeTheSet()
     {
@@ -152,7 +152,7 @@ public class ScreenTests : GameTest
         Assert.True(Interactable("Play"));
     }
 
-    // Job 9: items.
+    // Items.
     [Fact]
     public void ItemsScreenUnlocksARandomCommonItemAndUpgradesTheSelectedOne()
     {
@@ -226,7 +226,7 @@ public class ScreenTests : GameTest
         Assert.Equal(expected, Game.hud.itemsScreen.GetRandom(exclude));
     }
 
-    // Job 10: bonus chest.
+    // Bonus chest.
     [Fact]
     public void KeyOpensTheChestAndItsCoinsAreCollectedThenOneMoreOpensAGoldChest()
     {
@@ -271,7 +271,7 @@ public class ScreenTests : GameTest
         Assert.Equal(PlayerStage.Grind, Game.player.stage);
     }
 
-    // Job 11: settings.
+    // Settings.
     [Fact]
     public void SettingsTogglesSaveAndSilenceClicksAndCreditsListEachLine()
     {
@@ -303,7 +303,7 @@ public class ScreenTests : GameTest
         Assert.False(Host.Quit);
     }
 
-    // Job 12: no ads.
+    // No ads.
     [Fact]
     public void NoAdsPurchaseAnswersUnpaidAndOnlyAPaidOneRemovesInterstitials()
     {
@@ -326,7 +326,7 @@ public class ScreenTests : GameTest
         Assert.False(Shown("NoAds"));
     }
 
-    // Job 13: hidden menu.
+    // Hidden menu.
     [Fact]
     public void TenthTapOpensTheHiddenMenuAndItsCheatsApply()
     {
@@ -386,7 +386,7 @@ public class ScreenTests : GameTest
         Assert.True(Host.Quit);
     }
 
-    // Job 14: rate panel.
+    // Rate panel.
     [Fact]
     public void RateMarksRatedAndOpensTheStore()
     {

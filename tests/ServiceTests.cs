@@ -6,7 +6,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Ads, analytics, localization and saved progress, through a played level where a job has one.</summary>
+/// <summary>Ads, analytics, localization and saved progress, through a played level where the game uses one.</summary>
 public class ServiceTests : GameTest
 {
     const string RewardedLoad = "[LightGame] LoadRewardVideoAd";
