@@ -371,9 +371,9 @@ public class Blade : MonoBehaviour
     {
         Vector3 localPoint = faces[0].transform.InverseTransformPoint(point);
         int i = Mathf.RoundToInt(localPoint.y / step) + 2;
-        float delta = 0;
+        float removed = 0;
         if (i < 0 || i >= pointsCount)
-            return delta;
+            return removed;
 
         float dr = Mathf.Abs(vertices[l1 + i].x - localPoint.x);
         float dl = Mathf.Abs(vertices[l4 + i].x - localPoint.x);
@@ -383,7 +383,7 @@ public class Blade : MonoBehaviour
         if (rightBlade > Mathf.Epsilon && dl < width)
         {
             localPoint.x = stageVertices[l0 + i].x;
-            delta += stageVertices[l1 + i].x - stageVertices[l0 + i].x;
+            removed += stageVertices[l1 + i].x - stageVertices[l0 + i].x;
             for (int j = 1; j <= 4; j++)
             {
                 if (vertices[j * pointsCount + i].x > localPoint.x)
@@ -403,7 +403,7 @@ public class Blade : MonoBehaviour
         if (leftBlade > Mathf.Epsilon && dr < width)
         {
             localPoint.x = leftVertices[l1 + i].x;
-            delta += leftVertices[l1 + i].x - leftVertices[l0 + i].x;
+            removed += leftVertices[l1 + i].x - leftVertices[l0 + i].x;
             for (int j = 4; j >= 1; j--)
             {
                 if (vertices[j * pointsCount + i].x < localPoint.x)
@@ -424,11 +424,11 @@ public class Blade : MonoBehaviour
             for (int j = 0; j < other.Length; j++)
             {
                 float d = other[j].stageDelta;
-                delta = Mathf.Max(delta, other[j].Sharpen(point, width));
+                removed = Mathf.Max(removed, other[j].Sharpen(point, width));
                 stageDelta -= d - other[j].stageDelta;
             }
 
-        return delta;
+        return removed;
     }
 
     /// <summary>
